@@ -1,0 +1,9 @@
+namespace Rebellion.Data
+{
+    public enum SurvivalHordeIntensity
+    {
+        None,
+        Medium,
+        High
+    }
+}

@@ -1,0 +1,8 @@
+namespace Rebellion.Utilities.Dev
+{
+    public enum CellAreaType
+    {
+        Full,
+        View
+    }
+}

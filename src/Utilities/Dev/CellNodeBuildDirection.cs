@@ -1,0 +1,7 @@
+namespace Rebellion.Utilities.Dev
+{
+    public enum CellNodeBuildDirection
+    {
+        Right, Left, Up, Down
+    }
+}
