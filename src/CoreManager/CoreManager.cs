@@ -46,5 +46,7 @@ public class CoreManager
         CreateManager<CellSettingsRebManager>();
         CreateManager<DramaManagerReb>();
         CreateManager<CellSoundManagerReb>();
+        CreateManager<DeveloperCommandManager>();
+        CreateManager<GamePlayTrailerManager>();
     }
 }

@@ -20,6 +20,11 @@ public class CellSoundManagerReb : GameManagerRebBase
         m_datas = new List<DestroyCellSoundPlayerData>();
     }
 
+    private void Update()
+    {
+        UpdateCellSounds();
+    }
+
     private void UpdateCellSounds()
     {
         // The loop runs backwards so that RemoveAt does not skip the following entry.

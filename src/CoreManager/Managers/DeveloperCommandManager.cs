@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using BepInEx.Unity.IL2CPP.Utils;
 using Rebellion.Utilities.Dev;
 using GameData;
 using Agents;
@@ -192,6 +191,47 @@ public class DeveloperCommandManager : GameManagerRebBase
             Name = "DisableAllWaves",
             Title = "Disable all enemy waves.",
             OnButtonAction = DisableEnemyWaves,
+        });
+
+        mainMenu.AddCellNode(new CellNodeButton()
+        {
+            Name = "GodMode",
+            Title = "God Mode",
+            OnButtonAction = GodMode
+        });
+
+        mainMenu.AddCellNode(new CellNodeButton()
+        {
+            Name = "PrintMaterials",
+            Title = "Print Materials",
+            Description = "Log the materials of the enemy on crosshair",
+            OnButtonAction = PrintMaterials
+        });
+
+        mainMenu.AddCellNode(new CellNodeButton()
+        {
+            Name = "TestDialog",
+            Title = "Test Dialog",
+            OnButtonAction = TestDialog
+        });
+
+        // One button per drama state that the patched GoTo getters report.
+        foreach (var state in new[] { DRAMA_State.Exploration, DRAMA_State.Sneaking, DRAMA_State.Alert, DRAMA_State.Encounter,
+            DRAMA_State.Combat, DRAMA_State.CombatLow, DRAMA_State.CombatHigh })
+        {
+            mainMenu.AddCellNode(new CellNodeButton()
+            {
+                Name = "Force" + state,
+                Title = "Force Drama State : " + state,
+                OnButtonAction = () => ForceDramaState(state)
+            });
+        }
+
+        mainMenu.AddCellNode(new CellNodeButton()
+        {
+            Name = "UnForceDramaState",
+            Title = "Unforce Drama State",
+            OnButtonAction = UnForceDramaState
         });
 
 

@@ -78,7 +78,6 @@ public class DramaManagerReb : GameManagerRebBase
             {
                 case DRAMA_State.ElevatorIdle:
                     MusicManager.Machine.Sound.Post(1031042672u, true);
-                    PlayWardenPropaganda(true);
                     break;
                 case DRAMA_State.ElevatorGoingDown:
                     MusicManager.Machine.Sound.Post(1919945579u, true);
@@ -86,7 +85,8 @@ public class DramaManagerReb : GameManagerRebBase
                 default:
                     break;
             }
-            PlayWardenPropaganda(false);
+            // Propaganda stays on while the drama state is ElevatorIdle and goes off on any other.
+            PlayWardenPropaganda(m_lastDramaState == DRAMA_State.ElevatorIdle);
         }
     }
 

@@ -21,6 +21,8 @@ namespace Rebellion.CoreManager.Managers
         private void Start()
         {
             m_patcher = new RebPatcher<LevelGenerationReb>();
+            m_patcher.Patch<LG_Distribute_PickupItemsPerZone>(nameof(LG_Distribute_PickupItemsPerZone.Build), HarmonyPatchType.Prefix,
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using CellMenu;
 using Enemies;
 using GameData;
 using Rebellion.CoreManager.Managers;
