@@ -30,7 +30,8 @@ public class DevMenuTests
 
     static bool Shows(string text) => GUI.Drawn.Any(c => c.Text == text);
 
-    static string MenuTitle => GUI.Drawn.Single(c => c.Text.EndsWith("Menu") || c.Text.StartsWith("Select") || c.Text == "Spawn Enemy On CrossHair").Text;
+    // CellNodeMenu draws its name as the one 40-high label above its view area.
+    static string MenuTitle => GUI.Drawn.Single(c => c.Kind == "Label" && c.Rect.height == 40f).Text;
 
     [Fact]
     public void F1OpensTheMenuOnlyOnTheMasterInFPSFocusAndClosingRestoresTheFocus()
