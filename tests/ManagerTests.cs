@@ -92,8 +92,10 @@ public class ManagerTests
     [Fact]
     public void AnAlertedBossSwitchesToBossStyleUntilItDies()
     {
+        Machine.ChangeState(MUS_State.EncounterActive);
         var boss = TestGame.Spawn(37, 5f, 5f);
         TestGame.Frames(1);
+        Assert.IsType<MUS_CombatRegular>(Machine.m_currentState);
 
         Assert.Equal(656193027u, CellSound.m_states[3674381472]);
         Assert.Equal(1560169506u, Machine.Sound.m_switches[3674381472]);
@@ -107,6 +109,8 @@ public class ManagerTests
         Assert.Equal(2395677314u, Machine.Sound.m_switches[3674381472]);
         Assert.IsType<MUS_EncounterRegular>(Machine.GetState((int)MUS_State.EncounterActive));
         Assert.IsType<MUS_IntentionalCombatHidden>(Machine.GetState((int)MUS_State.IntentionalCombatHidden));
+        Assert.IsType<MUS_EncounterRegular>(Machine.m_currentState);
+        Machine.ChangeState(MUS_State.Stealth);
     }
 
     [Fact]

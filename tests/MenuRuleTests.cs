@@ -41,7 +41,7 @@ public class MenuRuleTests
     }
 
     [Fact]
-    public void CellNodeMenuFindsNodesByIdAndNameAndRefusesARepeatedName()
+    public void CellNodeMenuFindsNodesByIdAndNameAndKeepsTheFirstOfARepeatedName()
     {
         var menu = MenuWithNodes(2);
         Assert.Same(menu.Nodes[0], menu.GetCellNode(1u));
@@ -52,7 +52,7 @@ public class MenuRuleTests
         Assert.Null(menu.GetCellNode("n9"));
 
         var repeated = new CellNodeLabel() { Name = "n1" };
-        Assert.Throws<ArgumentException>(() => menu.AddCellNode(repeated));
+        menu.AddCellNode(repeated);
         Assert.Same(repeated, menu.GetCellNode(3u));
         Assert.Same(menu.Nodes[1], menu.GetCellNode("n1"));
     }
@@ -97,6 +97,7 @@ public class MenuRuleTests
         Assert.Equal(new[] { "a", "b", "a" }, ran);
 
         Press(KeyCode.DownArrow);
+        Assert.Equal(new[] { "c" }, Press(KeyCode.RightArrow));
         Assert.Equal(new[] { "c" }, Press(KeyCode.RightArrow));
         Assert.Equal(new[] { "a", "sub", "b" }, Press(KeyCode.LeftArrow));
         Assert.Equal(3, ran.Count);

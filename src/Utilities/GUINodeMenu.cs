@@ -75,8 +75,8 @@ namespace Rebellion.Utilities
             var arrowLeft = Input.GetKeyDown(KeyCode.LeftArrow);
             if(arrowDown || arrowUp || arrowLeft || arrowRight)
             {
-                // Gives -1 when nothing is selected yet, so Down selects the first node and Up
-                // wraps to the last.
+                // Gives -1 when nothing in this menu is selected yet, so Down selects the first node
+                // and Up wraps to the last.
                 var initalIndex = m_currentMenu.Nodes.IndexOf(m_selectedNode);
                 if (arrowUp)
                 {
@@ -102,7 +102,9 @@ namespace Rebellion.Utilities
                 }
                 else if (arrowRight)
                 {
-                    if (m_selectedNode != null)
+                    // Only a node of the current menu opens or runs; the node that opened this menu
+                    // stays selected but belongs to its parent.
+                    if (initalIndex >= 0)
                     {
                         if (m_selectedNode.HasChildNodes)
                         {

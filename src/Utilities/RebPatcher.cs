@@ -10,6 +10,8 @@ namespace Rebellion.Utilities
     {
         string m_preffix;
         Harmony m_harmonyInstance;
+        // The lookup's flags when a caller gives none: instance and static, public and non-public.
+        protected const BindingFlags AllMembers = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         
         public RebPatcher(string id)
         {
@@ -20,7 +22,7 @@ namespace Rebellion.Utilities
         private void LogError(string txt) => RebLogger.Current.LogError(m_preffix + " - " + txt);
         private void LogDebug(string txt) => RebLogger.Current.LogDebug(m_preffix + " - " + txt);
 
-        protected void Patch(Type myclass,Type classType,string methodName,HarmonyPatchType patchType,MethodType methodType = MethodType.Normal,BindingFlags binding = BindingFlags.Default,Type[] types = null)
+        protected void Patch(Type myclass,Type classType,string methodName,HarmonyPatchType patchType,MethodType methodType = MethodType.Normal,BindingFlags binding = AllMembers,Type[] types = null)
         {
             MethodInfo methodInfo = null;
             // Built before the try so the error paths can name the target even when classType is
@@ -29,7 +31,8 @@ namespace Rebellion.Utilities
 
             try
             {
-                if (types == null)
+                // Getters and setters are always found by their property's name.
+                if (types == null || methodType == MethodType.Getter || methodType == MethodType.Setter)
                 {
                     if (methodType == MethodType.Setter)
                     {
@@ -118,6 +121,10 @@ namespace Rebellion.Utilities
                     LogError("FAILED : Prefix patching method -> " + patchName);
                 }
             }
+            else
+            {
+                LogError("FAILED: Patching " + targetI + " " + patchType + " patches are not supported");
+            }
         }
     }
 
@@ -131,7 +138,7 @@ namespace Rebellion.Utilities
 
         public void Patch<S>(string methodName,HarmonyPatchType patchType)
         {
-            Patch(typeof(T), typeof(S), methodName, patchType, MethodType.Normal, BindingFlags.Default, null);
+            Patch(typeof(T), typeof(S), methodName, patchType, MethodType.Normal, AllMembers, null);
         }
         public void Patch<S>(string methodName, HarmonyPatchType patchType, BindingFlags bindingFlags)
         {
@@ -143,11 +150,11 @@ namespace Rebellion.Utilities
         }
         public void Patch<S>(string methodName, HarmonyPatchType patchType, MethodType methodType)
         {
-            Patch(typeof(T), typeof(S), methodName, patchType, methodType, BindingFlags.Default, null);
+            Patch(typeof(T), typeof(S), methodName, patchType, methodType, AllMembers, null);
         }
         public void Patch<S>(string methodName, HarmonyPatchType patchType, MethodType methodType , Type[] types)
         {
-            Patch(typeof(T), typeof(S), methodName, patchType, methodType, BindingFlags.Default, types);
+            Patch(typeof(T), typeof(S), methodName, patchType, methodType, AllMembers, types);
         }
         public void Patch<S>(string methodName, HarmonyPatchType patchType, MethodType methodType, BindingFlags bindingFlags)
         {

@@ -49,13 +49,13 @@ namespace Rebellion.CoreManager.Managers
         void Start()
         {
             m_patcher = new RebPatcher<EnemyManagerReb>();
-            m_patcher.Patch<EnemyAgent>(nameof(EnemyAgent.Setup), HarmonyPatchType.Postfix, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+            m_patcher.Patch<EnemyAgent>(nameof(EnemyAgent.Setup), HarmonyPatchType.Postfix);
 
             m_bossTypes = new List<uint>();
 
             m_bossTypes.Add(37);
 
-            m_patcher.Patch<ES_Hibernate>(nameof(ES_Hibernate.StartBeat), HarmonyPatchType.Postfix, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+            m_patcher.Patch<ES_Hibernate>(nameof(ES_Hibernate.StartBeat), HarmonyPatchType.Postfix);
         }
 
         /// <summary>

@@ -23,8 +23,7 @@ namespace Rebellion.CoreManager.Managers
         private void Awake()
         {
             m_patcher = new RebPatcher<GamePlayTrailerManager>();
-            m_patcher.Patch<PLOC_Base>(nameof(PLOC_Base.UpdateHorizontalVelocityOnGround), HarmonyPatchType.Prefix,
-                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+            m_patcher.Patch<PLOC_Base>(nameof(PLOC_Base.UpdateHorizontalVelocityOnGround), HarmonyPatchType.Prefix);
         }
 
         void Update()

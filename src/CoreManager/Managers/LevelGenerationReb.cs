@@ -21,8 +21,7 @@ namespace Rebellion.CoreManager.Managers
         private void Start()
         {
             m_patcher = new RebPatcher<LevelGenerationReb>();
-            m_patcher.Patch<LG_Distribute_PickupItemsPerZone>(nameof(LG_Distribute_PickupItemsPerZone.Build), HarmonyPatchType.Prefix,
-                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+            m_patcher.Patch<LG_Distribute_PickupItemsPerZone>(nameof(LG_Distribute_PickupItemsPerZone.Build), HarmonyPatchType.Prefix);
         }
 
         /// <summary>

@@ -228,14 +228,14 @@ namespace Rebellion.CoreManager.Managers
             }
             
 
-            // Replaced states need their machine set again. The active state is re-entered so the
-            // new behaviour applies.
+            // Replaced states need their machine set again. The active state, found by its id as its
+            // object may have been replaced, is re-entered so the new behaviour applies.
             foreach (MUS_Base state in MusicManager.Machine.m_states)
             {
                 if (state is not null)
                 {
                     state.SetMachine(MusicManager.Machine);
-                    if (MusicManager.Machine.m_currentState.Equals(state))
+                    if (MusicManager.Machine.m_currentState.ENUM_ID == state.ENUM_ID)
                     {
                         MusicManager.Machine.ChangeState((MUS_State)state.ENUM_ID);
                     }

@@ -414,9 +414,9 @@ namespace Rebellion.Utilities.Dev
 			Nodes.Add(newNode);
 			
 			m_cellNodeByID.Add(m_lastNodeID, newNode);
-			// Dictionary.Add throws on a repeated name, after the node is already in Nodes and
-			// under its ID.
-			m_cellNodeByName.Add(newNode.Name, newNode);
+			// A node without a name is found by its ID only; a repeated name keeps the first node.
+			if (newNode.Name != null)
+				m_cellNodeByName.TryAdd(newNode.Name, newNode);
 		}
 
         public CellNode GetCellNode(uint id)
