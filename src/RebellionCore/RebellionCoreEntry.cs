@@ -26,8 +26,6 @@ namespace RebellionCore
 
             m_patcher = new RebPatcher<RebellionCoreEntry>("RebellionEntry");
 
-            // Public instance binding is required because BindingFlags.Default would match no
-            // method and the patch would fail with a null MethodInfo.
             m_patcher.Patch<StartMainGame>("Start",HarmonyLib.HarmonyPatchType.Postfix, BindingFlags.Public | BindingFlags.Instance);
 
             RebLogger.Current.LogMessage("Rebellion Loaded!");

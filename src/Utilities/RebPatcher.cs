@@ -8,26 +8,26 @@ namespace Rebellion.Utilities
 {
     public abstract class RebPatcher
     {
-        string m_preffix;
+        string m_prefix;
         Harmony m_harmonyInstance;
         // The lookup's flags when a caller gives none: instance and static, public and non-public.
         protected const BindingFlags AllMembers = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         
         public RebPatcher(string id)
         {
-            m_preffix = id;
+            m_prefix = id;
             m_harmonyInstance = new Harmony("RebellionPatcher - " + id);
         }
 
-        private void LogError(string txt) => RebLogger.Current.LogError(m_preffix + " - " + txt);
-        private void LogDebug(string txt) => RebLogger.Current.LogDebug(m_preffix + " - " + txt);
+        private void LogError(string txt) => RebLogger.Current.LogError(m_prefix + " - " + txt);
+        private void LogDebug(string txt) => RebLogger.Current.LogDebug(m_prefix + " - " + txt);
 
-        protected void Patch(Type myclass,Type classType,string methodName,HarmonyPatchType patchType,MethodType methodType = MethodType.Normal,BindingFlags binding = AllMembers,Type[] types = null)
+        protected void Patch(Type handlerClass,Type classType,string methodName,HarmonyPatchType patchType,MethodType methodType = MethodType.Normal,BindingFlags binding = AllMembers,Type[] types = null)
         {
             MethodInfo methodInfo = null;
             // Built before the try so the error paths can name the target even when classType is
             // null.
-            var targetI = "[" + classType?.ToString() + "." + methodName + "]";
+            var targetName = "[" + classType?.ToString() + "." + methodName + "]";
 
             try
             {
@@ -58,7 +58,7 @@ namespace Rebellion.Utilities
             }
             catch(Exception e)
             {
-                LogError("ERROR: Fatal error has occurred when patching " + targetI + "\nERROR MESSAGE : " + e.Message);
+                LogError("ERROR: Fatal error has occurred when patching " + targetName + "\nERROR MESSAGE : " + e.Message);
                 return;
             }
 
@@ -66,7 +66,7 @@ namespace Rebellion.Utilities
          
             if(methodInfo == null)
             {
-                LogError("FAILED: Patching " + targetI + " MethodInfo has returned null!");
+                LogError("FAILED: Patching " + targetName + " MethodInfo has returned null!");
                 return;
             }
 
@@ -84,14 +84,14 @@ namespace Rebellion.Utilities
             }
 
             // Only static non-public handlers are found; public ones are ignored.
-            var targetMethod = myclass.GetMethod(patchName, BindingFlags.Static | BindingFlags.NonPublic);
-            if(targetMethod == null)
+            var handlerMethod = handlerClass.GetMethod(patchName, BindingFlags.Static | BindingFlags.NonPublic);
+            if(handlerMethod == null)
             {
-                LogError("FAILED: Patching " + targetI + " Could not get my method [" + patchName + "]");
+                LogError("FAILED: Patching " + targetName + " Could not get my method [" + patchName + "]");
                 return;
             }
 
-            var method = new HarmonyMethod(targetMethod);
+            var method = new HarmonyMethod(handlerMethod);
             // Tells Harmony whether the handler targets a getter, a setter or a normal method.
             method.methodType = methodType;
 
@@ -123,7 +123,7 @@ namespace Rebellion.Utilities
             }
             else
             {
-                LogError("FAILED: Patching " + targetI + " " + patchType + " patches are not supported");
+                LogError("FAILED: Patching " + targetName + " " + patchType + " patches are not supported");
             }
         }
     }
