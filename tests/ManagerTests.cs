@@ -122,17 +122,17 @@ public class ManagerTests
         Assert.NotNull(boss.gameObject.GetComponent<EnemyMisc>());
         TestGame.Frames(2);
 
-        Assert.Equal((2, 1, 1), (EnemyManagerReb.AlertedEnemies, EnemyManagerReb.AlertEnemiesCloseToLocalPlayer, EnemyManagerReb.AlertedBossed));
+        Assert.Equal((2, 1, 1), (EnemyManagerReb.AlertedEnemies, EnemyManagerReb.AlertEnemiesCloseToLocalPlayer, EnemyManagerReb.AlertedBosses));
 
         boss.Damage.InstantDead(true);
         TestGame.Frames(2);
-        Assert.Equal((1, 0, 0), (EnemyManagerReb.AlertedEnemies, EnemyManagerReb.AlertEnemiesCloseToLocalPlayer, EnemyManagerReb.AlertedBossed));
+        Assert.Equal((1, 0, 0), (EnemyManagerReb.AlertedEnemies, EnemyManagerReb.AlertEnemiesCloseToLocalPlayer, EnemyManagerReb.AlertedBosses));
         Assert.Null(boss.gameObject.GetComponent<EnemyMisc>());
 
         Object.Destroy(far.gameObject);
         Object.Destroy(sleeper.gameObject);
         TestGame.Frames(2);
-        Assert.Equal((0, 0, 0), (EnemyManagerReb.AlertedEnemies, EnemyManagerReb.AlertEnemiesCloseToLocalPlayer, EnemyManagerReb.AlertedBossed));
+        Assert.Equal((0, 0, 0), (EnemyManagerReb.AlertedEnemies, EnemyManagerReb.AlertEnemiesCloseToLocalPlayer, EnemyManagerReb.AlertedBosses));
     }
 
     static int WakeAndCountNoises()
@@ -187,7 +187,7 @@ public class ManagerTests
     [Fact]
     public void AHeartbeatNearThePlayerReachesTheViolinsCue()
     {
-        new Harmony("tests.violins").Patch(AccessTools.Method(typeof(MusicManagerReb), nameof(MusicManagerReb.TriggerViollins)),
+        new Harmony("tests.violins").Patch(AccessTools.Method(typeof(MusicManagerReb), nameof(MusicManagerReb.TriggerViolins)),
             postfix: new HarmonyMethod(typeof(ManagerTests).GetMethod(nameof(CountViolins), BindingFlags.Static | BindingFlags.NonPublic)));
 
         new ES_Hibernate() { m_enemyAgent = TestGame.Spawn(20, 0f, 11f, AgentMode.Hibernate) }.StartBeat();

@@ -54,14 +54,14 @@ public class StartTests
     private class Probe : MonoBehaviour { }
 
     [Fact]
-    public void AddIl2PPComponentRegistersOnceAndRefusesADuplicate()
+    public void AddIl2CppComponentRegistersOnceAndRefusesADuplicate()
     {
         var gameObject = new GameObject();
         var mark = TestGame.Mark;
 
-        var first = gameObject.AddIl2PPComponent<Probe>();
-        var second = gameObject.AddIl2PPComponent<Probe>();
-        var other = new GameObject().AddIl2PPComponent<Probe>();
+        var first = gameObject.AddIl2CppComponent<Probe>();
+        var second = gameObject.AddIl2CppComponent<Probe>();
+        var other = new GameObject().AddIl2CppComponent<Probe>();
 
         Assert.NotNull(first);
         Assert.Null(second);

@@ -60,7 +60,7 @@ namespace Rebellion.Comp
             UpdateSleeping();
             UpdateAlertCheck();
             UpdateGracePeriod();
-            UpdateMakeNoiseGracePerioud();
+            UpdateMakeNoiseGracePeriod();
             UpdateAggressiveEnemy();
         }
 
@@ -132,7 +132,7 @@ namespace Rebellion.Comp
                 if (EnemyManagerReb.IsEnemyBoss(m_enemy.EnemyDataID))
                 {                  
                     m_isBoss = true;
-                    EnemyManagerReb.AlertedBossed++;
+                    EnemyManagerReb.AlertedBosses++;
                 }
 
                 EnemyManagerReb.AlertedEnemies++;
@@ -142,7 +142,7 @@ namespace Rebellion.Comp
         /// Only the host raises noise. A woken, alerted enemy makes one footstep noise of radius
         /// 100 after 0.25 seconds, so the rest of the room wakes.
         /// </summary>
-        private void UpdateMakeNoiseGracePerioud()
+        private void UpdateMakeNoiseGracePeriod()
         {
             if (!SNetwork.SNet.IsMaster) return;
             if(!m_alerted || m_alertedRoom) return;
@@ -203,7 +203,7 @@ namespace Rebellion.Comp
 
                 if (m_isBoss)
                 {
-                    EnemyManagerReb.AlertedBossed--;
+                    EnemyManagerReb.AlertedBosses--;
                 }
             }
             

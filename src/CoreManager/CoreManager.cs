@@ -25,7 +25,7 @@ public class CoreManager
 
     private void CreateManager<T>() where T : GameManagerRebBase
     {
-        var manager = Il2cppComponentUtils.AddIl2PPComponent<T>(m_managerObject, true);
+        var manager = Il2cppComponentUtils.AddIl2CppComponent<T>(m_managerObject, true);
         m_managers.Add(manager);
     }
 

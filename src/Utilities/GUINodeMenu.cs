@@ -77,34 +77,34 @@ namespace Rebellion.Utilities
             {
                 // Gives -1 when nothing in this menu is selected yet, so Down selects the first node
                 // and Up wraps to the last.
-                var initalIndex = m_currentMenu.Nodes.IndexOf(m_selectedNode);
+                var initialIndex = m_currentMenu.Nodes.IndexOf(m_selectedNode);
                 if (arrowUp)
                 {
-                    initalIndex--;
-                    if (initalIndex < 0)
+                    initialIndex--;
+                    if (initialIndex < 0)
                     {
                         // Wraps from the top to the last node; an empty menu throws here.
                         m_selectedNode = m_currentMenu.Nodes[m_currentMenu.Nodes.Count - 1];
                         return;
                     }
-                    m_selectedNode = m_currentMenu.Nodes[initalIndex];
+                    m_selectedNode = m_currentMenu.Nodes[initialIndex];
                 }
                 else if (arrowDown)
                 {
-                    initalIndex++;
-                    if (initalIndex > m_currentMenu.Nodes.Count - 1)
+                    initialIndex++;
+                    if (initialIndex > m_currentMenu.Nodes.Count - 1)
                     {
                         // Wraps past the end back to the first node.
                         m_selectedNode = m_currentMenu.Nodes[0];
                         return;
                     }
-                    m_selectedNode = m_currentMenu.Nodes[initalIndex];
+                    m_selectedNode = m_currentMenu.Nodes[initialIndex];
                 }
                 else if (arrowRight)
                 {
                     // Only a node of the current menu opens or runs; the node that opened this menu
                     // stays selected but belongs to its parent.
-                    if (initalIndex >= 0)
+                    if (initialIndex >= 0)
                     {
                         if (m_selectedNode.HasChildNodes)
                         {

@@ -6,7 +6,7 @@ namespace Rebellion.Utilities
 {
     public static class Il2cppComponentUtils
     {
-        public static T AddIl2PPComponent<T>(this GameObject gameObject,bool nonduplicate = true) where T : MonoBehaviour
+        public static T AddIl2CppComponent<T>(this GameObject gameObject,bool nonduplicate = true) where T : MonoBehaviour
         {
             // Registration happens only once per type; Il2Cpp cannot add a managed MonoBehaviour
             // before it is registered.

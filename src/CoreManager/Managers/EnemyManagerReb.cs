@@ -68,7 +68,7 @@ namespace Rebellion.CoreManager.Managers
             {
                 if (Vector3.Distance(local.Position, __instance.m_enemyAgent.Position) < 12f)
                 {
-                    MusicManagerReb.Current.TriggerViollins();
+                    MusicManagerReb.Current.TriggerViolins();
                 }
             }
         }
@@ -81,7 +81,7 @@ namespace Rebellion.CoreManager.Managers
         {
             if (__instance.gameObject != null)
             {
-                var enemCom = Il2cppComponentUtils.AddIl2PPComponent<EnemyMisc>(__instance.gameObject, true);
+                var enemCom = Il2cppComponentUtils.AddIl2CppComponent<EnemyMisc>(__instance.gameObject, true);
                 if (enemCom != null)
                 {
                     enemCom.SetupEnemy(__instance);
@@ -101,7 +101,7 @@ namespace Rebellion.CoreManager.Managers
         /// Every write re-evaluates boss music, so any count above zero switches to boss style and
         /// dropping to zero or below switches it back.
         /// </summary>
-        public static int AlertedBossed { get => m_alertedBosses; set
+        public static int AlertedBosses { get => m_alertedBosses; set
             { 
                 m_alertedBosses = value;
                 MusicManagerReb.ChangeToBossStyle(m_alertedBosses > 0);

@@ -27,9 +27,9 @@ namespace Rebellion.CoreManager.Managers
         /// <summary>
         /// A weighted entry; Weight is relative, not a probability.
         /// </summary>
-        private class CommidityPickUpSpawn
+        private class CommodityPickUpSpawn
         {
-            public uint CommidtyID;
+            public uint CommodityID;
             public float Weight;
 
             /// <summary>
@@ -37,7 +37,7 @@ namespace Rebellion.CoreManager.Managers
             /// weights 0.2, 0.4, 0.5, 0.1 the total is 1.2; a point of 0.7 passes the first two
             /// (0.2 + 0.4) and lands in the third.
             /// </summary>
-            public static CommidityPickUpSpawn GetBestCommiditySpawn(CommidityPickUpSpawn[] pool)
+            public static CommodityPickUpSpawn GetBestCommoditySpawn(CommodityPickUpSpawn[] pool)
             {
                 float totalRarity = 0f;
                 foreach (var candidate in pool)
@@ -58,13 +58,13 @@ namespace Rebellion.CoreManager.Managers
             }
         }
 
-        #region Commidity for pickupItems Spawn
-        CommidityPickUpSpawn[] pool =
+        #region Commodity for pickupItems Spawn
+        CommodityPickUpSpawn[] pool =
         {
-            new CommidityPickUpSpawn() { CommidtyID = 118, Weight = 0.2f },
-            new CommidityPickUpSpawn() { CommidtyID = 119, Weight = 0.4f },
-            new CommidityPickUpSpawn() { CommidtyID = 121, Weight = 0.5f },
-            new CommidityPickUpSpawn() { CommidtyID = 120, Weight = 0.1f },
+            new CommodityPickUpSpawn() { CommodityID = 118, Weight = 0.2f },
+            new CommodityPickUpSpawn() { CommodityID = 119, Weight = 0.4f },
+            new CommodityPickUpSpawn() { CommodityID = 121, Weight = 0.5f },
+            new CommodityPickUpSpawn() { CommodityID = 120, Weight = 0.1f },
         };
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace Rebellion.CoreManager.Managers
             if (__instance.m_pickupType == ePickupItemType.Item)
             {
                 RebLogger.Current.LogMessage($"Spawning commidity instead of 0!!!");
-                __instance.m_genericItemId = CommidityPickUpSpawn.GetBestCommiditySpawn(Current.pool).CommidtyID;
+                __instance.m_genericItemId = CommodityPickUpSpawn.GetBestCommoditySpawn(Current.pool).CommodityID;
             }
         }
         #endregion

@@ -49,25 +49,25 @@ namespace Rebellion.CoreManager.Managers
             if (m_lastUpdateTime < Time.time)
             {
                 m_lastUpdateTime = Time.time + 4f;
-                var intesity = SurvivalHordeIntensity.None;
-                uint combadEventID = 902972495u;
+                var intensity = SurvivalHordeIntensity.None;
+                uint combatEventID = 902972495u;
                 if (EnemyManagerReb.AlertedEnemies > 15  )
                 {
-                    intesity = SurvivalHordeIntensity.Medium;
+                    intensity = SurvivalHordeIntensity.Medium;
                     
                     if (EnemyManagerReb.AlertedEnemies > 20)
                     {
-                        combadEventID = 1615712205u;
+                        combatEventID = 1615712205u;
                     }         
 
                     if(EnemyManagerReb.AlertEnemiesCloseToLocalPlayer > 20)
                     {
-                        intesity = SurvivalHordeIntensity.High;
+                        intensity = SurvivalHordeIntensity.High;
                     }
                 }
 
-                SetCombatSituation(combadEventID);
-                SetSurvivalIntensity(intesity);     
+                SetCombatSituation(combatEventID);
+                SetSurvivalIntensity(intensity);     
             }          
         }
         
@@ -81,19 +81,19 @@ namespace Rebellion.CoreManager.Managers
         }
 
 
-        bool m_firstScaryViollins = true;
-        float m_nextScaryViollinsTriggerTime;
+        bool m_firstScaryViolins = true;
+        float m_nextScaryViolinsTriggerTime;
         /// <summary>
         /// Only acts in stealth music. The first call always passes, and later calls need at least
         /// 10 seconds since the last accepted one.
         /// </summary>
-        public void TriggerViollins()
+        public void TriggerViolins()
         {
             if (MusicManager.Machine.m_currentStateEnum != MUS_State.Stealth) return;
-            if (m_firstScaryViollins || Time.time > m_nextScaryViollinsTriggerTime)
+            if (m_firstScaryViolins || Time.time > m_nextScaryViolinsTriggerTime)
             {
-                m_firstScaryViollins = false;
-                m_nextScaryViollinsTriggerTime = Time.time + 10f;
+                m_firstScaryViolins = false;
+                m_nextScaryViolinsTriggerTime = Time.time + 10f;
             }
         }
 

@@ -153,7 +153,7 @@ namespace Rebellion.Utilities.Dev
             DisplayNode();
         }
 
-		bool HasDecription => !string.IsNullOrEmpty(Description);
+		bool HasDescription => !string.IsNullOrEmpty(Description);
 
         protected virtual void DisplayNode()
         {
@@ -162,7 +162,7 @@ namespace Rebellion.Utilities.Dev
 
 		private void DisplayToolTip()
 		{
-			if (!HasDecription)
+			if (!HasDescription)
 				return;
 
 			// The tooltip is drawn 20 units below the node.
