@@ -53,7 +53,7 @@ namespace Rebellion.Comp
         {
             if (m_enemy == null || !m_enemy.Alive)
             {
-                DeregisterBossEnemy();
+                DeregisterEnemy();
                 return;
             }
 
@@ -182,14 +182,14 @@ namespace Rebellion.Comp
             {
                 RebLogger.Current.LogWarning($"Trying to destroy a CellSoundPlayer on a dead enemy that is null!!");
             }          
-            DeregisterBossEnemy();
+            DeregisterEnemy();
         }
 
         /// <summary>
         /// Guarded by m_dead so the counters are lowered once, even though both Update and
         /// OnDestroy call this.
         /// </summary>
-        void DeregisterBossEnemy()
+        void DeregisterEnemy()
         {
             if (m_dead) return;
 

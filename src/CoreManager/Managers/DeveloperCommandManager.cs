@@ -255,7 +255,7 @@ public class DeveloperCommandManager : GameManagerRebBase
             {
                 Title = enemyDataBlock.persistentID + " : " + enemyDataBlock.name,
                 Name = enemyDataBlock.persistentID + " : " + enemyDataBlock.name,
-                OnButtonAction = () => Spawnenemycroshairs(enemyDataBlock.persistentID)
+                OnButtonAction = () => SpawnEnemyOnCrosshair(enemyDataBlock.persistentID)
             });
         }
     }
@@ -289,22 +289,22 @@ public class DeveloperCommandManager : GameManagerRebBase
             (ushort)m_mainDevMenu.WavePopulationID, m_rootEventID, true, false, default);
     }
 
-    private void Spawnenemycroshairs(uint enemyID)
+    private void SpawnEnemyOnCrosshair(uint enemyID)
     {
         // The ray goes from the screen centre and reaches 1000 units. Nothing spawns if it hits
         // nothing.
         if (Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(Screen.width / 2, Screen.height / 2, 0)), out var hit, 100 * 10.0f))
         {
-           var p = PlayerManager.GetLocalPlayerAgent();
+           var localPlayer = PlayerManager.GetLocalPlayerAgent();
 
             var position = hit.point;
             EnemyAllocator.ResetAllowedToSpawn();
             AgentMode mode = AgentMode.Hibernate;
 
             // When the camera's ray object exists, its position is used instead of the hit point.
-            if(p != null && p.FPSCamera.CameraRayObject != null)
+            if(localPlayer != null && localPlayer.FPSCamera.CameraRayObject != null)
             {
-                position = p.FPSCamera.CameraRayObject.transform.position;
+                position = localPlayer.FPSCamera.CameraRayObject.transform.position;
             }
             
             EnemyAllocator.Current.SpawnEnemy(enemyID, PlayerManager.GetLocalPlayerAgent().CourseNode, mode,
@@ -377,9 +377,9 @@ public class DeveloperCommandManager : GameManagerRebBase
     private void DisableEnemyWaves()
     {
         // Only SurvivalWave events are stopped; other Mastermind events keep running.
-        foreach (var events in Mastermind.Current.m_events)
+        foreach (var mastermindEvent in Mastermind.Current.m_events)
         {
-            var wave = events.TryCast<SurvivalWave>();
+            var wave = mastermindEvent.TryCast<SurvivalWave>();
             if (wave == null) continue;
             wave.StopEvent();
         }
@@ -395,19 +395,19 @@ public class DeveloperCommandManager : GameManagerRebBase
         if (player.FPSCamera == null) return;
         if (player.FPSCamera.CameraRayObject == null) return;
 
-        var comp = player.FPSCamera.CameraRayObject.GetComponent<LevelGeneration.LG_SecurityDoor>();
-        if(comp == null) comp = player.FPSCamera.CameraRayObject.GetComponentInParent<LevelGeneration.LG_SecurityDoor>();
-        if (comp != null)
+        var securityDoor = player.FPSCamera.CameraRayObject.GetComponent<LevelGeneration.LG_SecurityDoor>();
+        if(securityDoor == null) securityDoor = player.FPSCamera.CameraRayObject.GetComponentInParent<LevelGeneration.LG_SecurityDoor>();
+        if (securityDoor != null)
         {
-            comp.ForceOpenSecurityDoor();
+            securityDoor.ForceOpenSecurityDoor();
             return;
         }
 
-        var comp2 = player.FPSCamera.CameraRayObject.GetComponent<LevelGeneration.LG_WeakDoor>();
-        if(comp2 == null) comp2 = player.FPSCamera.CameraRayObject.GetComponentInParent<LevelGeneration.LG_WeakDoor>();
-        if (comp2 != null)
+        var weakDoor = player.FPSCamera.CameraRayObject.GetComponent<LevelGeneration.LG_WeakDoor>();
+        if(weakDoor == null) weakDoor = player.FPSCamera.CameraRayObject.GetComponentInParent<LevelGeneration.LG_WeakDoor>();
+        if (weakDoor != null)
         {
-            comp2.AttemptOpenCloseInteraction(true);
+            weakDoor.AttemptOpenCloseInteraction(true);
         }
     }
 

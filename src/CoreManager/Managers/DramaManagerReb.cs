@@ -99,14 +99,14 @@ public class DramaManagerReb : GameManagerRebBase
         {
             var stateEnum = (DRAMA_State)data.dramaState;
             
-            uint num = 1870080949;
+            uint switchID = 1870080949;
             // This relies on the enum's declared order: every state from Encounter through
             // CombatHigh gets the second switch value.
             if (stateEnum >= DRAMA_State.Encounter && stateEnum <= DRAMA_State.CombatHigh)
             {
-                num = 1635194332;
+                switchID = 1635194332;
             }
-            playerVoice.m_sound.SetSwitch(1345584937u, num);
+            playerVoice.m_sound.SetSwitch(1345584937u, switchID);
 
 
         }

@@ -81,10 +81,10 @@ namespace Rebellion.CoreManager.Managers
         {
             if (__instance.gameObject != null)
             {
-                var enemCom = Il2cppComponentUtils.AddIl2CppComponent<EnemyMisc>(__instance.gameObject, true);
-                if (enemCom != null)
+                var enemyMisc = Il2cppComponentUtils.AddIl2CppComponent<EnemyMisc>(__instance.gameObject, true);
+                if (enemyMisc != null)
                 {
-                    enemCom.SetupEnemy(__instance);
+                    enemyMisc.SetupEnemy(__instance);
                 }
             }
         }
