@@ -13,7 +13,7 @@ namespace Rebellion.Utilities
             if (!ClassInjector.IsTypeRegisteredInIl2Cpp<T>())
             {
                 ClassInjector.RegisterTypeInIl2Cpp<T>();
-                RebLogger.Current.LogMessage("Now registering component type " + typeof(T)?.ToString() + " into il2cpp");
+                RebLogger.Current.LogMessage("Now registering component type " + typeof(T) + " into il2cpp");
             }
             if(nonduplicate)
             {

@@ -293,13 +293,12 @@ public class DeveloperCommandManager : GameManagerRebBase
     {
         // The ray goes from the screen centre and reaches 1000 units. Nothing spawns if it hits
         // nothing.
-        if (Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(Screen.width / 2, Screen.height / 2, 0)), out var hit, 100 * 10.0f))
+        if (Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(Screen.width / 2, Screen.height / 2, 0)), out var hit, 1000f))
         {
            var localPlayer = PlayerManager.GetLocalPlayerAgent();
 
             var position = hit.point;
             EnemyAllocator.ResetAllowedToSpawn();
-            AgentMode mode = AgentMode.Hibernate;
 
             // When the camera's ray object exists, its position is used instead of the hit point.
             if(localPlayer != null && localPlayer.FPSCamera.CameraRayObject != null)
@@ -307,7 +306,7 @@ public class DeveloperCommandManager : GameManagerRebBase
                 position = localPlayer.FPSCamera.CameraRayObject.transform.position;
             }
             
-            EnemyAllocator.Current.SpawnEnemy(enemyID, PlayerManager.GetLocalPlayerAgent().CourseNode, mode,
+            EnemyAllocator.Current.SpawnEnemy(enemyID, PlayerManager.GetLocalPlayerAgent().CourseNode, AgentMode.Hibernate,
                 position, PlayerManager.GetLocalPlayerAgent().Rotation, null, -1);
         }
     }

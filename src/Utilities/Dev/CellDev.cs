@@ -346,7 +346,7 @@ namespace Rebellion.Utilities.Dev
             FullArea = new Rect(ViewArea.x, ViewArea.y, 0, 0);
 
             m_currentState = new CellBuildState();
-            m_currentState.LastBuildPosition = new Vector2(settings.StartingPosition.x, settings.StartingPosition.y);
+            m_currentState.LastBuildPosition = settings.StartingPosition;
            
             m_currentState.ViewAreaBottomLimit = settings.ViewAreaRect.y + settings.ViewAreaRect.height;
             m_currentState.ViewAreaRightLimit = settings.ViewAreaRect.x + settings.ViewAreaRect.width;
